@@ -14,18 +14,17 @@ namespace Nop.Plugin.Misc.CopyProductAttribute
         /// <summary>
         /// Each route's third argument holds its defaults and the fourth holds its constraints. A
         /// request whose segment does not match a constraint falls through to later routes. The
-        /// AttributeCopiedToProductList URL is mapped twice to the same action: once with an {id}
-        /// segment and once with none, so the list opens both for one attribute and for all
-        /// attributes.
+        /// AttributeCopiedToProductList URL is mapped twice: once with an {id} segment to the list of
+        /// one attribute and once with none to the list of all attributes.
         /// </summary>
         public void RegisterRoutes(RouteCollection routes)
         {
             // Add a product attribute value - product association.
             routes.MapRoute(
                 "Plugin.Misc.CopyProductAttribute.ProductTempAttributeValueCreatePopup",
-                "plugins/copyproductattribute/producttempattributevaluecreatepopup/{productVariantAttributeId}",
+                "plugins/copyproductattribute/producttempattributevaluecreatepopup/{id}",
                 new { controller = "CopyProductAttribute", action = "ProductTempAttributeValueCreatePopup" },
-                new { productVariantAttributeId = @"\d+" },
+                new { id = @"\d+" },
                 new[] { "Nop.Plugin.Misc.CopyProductAttribute.Controllers" }
             );
 
@@ -61,7 +60,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute
                 "Plugin.Misc.CopyProductAttribute.AttributeCopiedToProductList",
                 "plugins/copyproductattribute/AttributeCopiedToProductList/{id}",
                 new { controller = "CopyProductAttribute", action = "AttributeCopiedToProductList" },
-                new { selectedAttributeIds = @"\d+" },
+                new { id = @"\d+" },
                 new[] { "Nop.Plugin.Misc.CopyProductAttribute.Controllers" }
             );
 
@@ -69,7 +68,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute
             routes.MapRoute(
                 "Plugin.Misc.CopyProductAttribute.AttributeCopiedToProductListAll",
                 "Plugins/CopyProductAttribute/AttributeCopiedToProductList",
-                new { controller = "CopyProductAttribute", action = "AttributeCopiedToProductList" },
+                new { controller = "CopyProductAttribute", action = "AttributeCopiedToProductListAll" },
                 new[] { "Nop.Plugin.Misc.CopyProductAttribute.Controllers" }
             );
         }

@@ -313,6 +313,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
         }
 
         [HttpPost]
+        [ActionName("AttributeCopiedToProductListAll")]
         public ActionResult AttributeCopiedToProductList()
         {
             var products = _CopyProductAttrService.GetAllProductCopiedAttribute();
@@ -591,9 +592,9 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
         {
             var tempValue = _CopyProductAttrService.GetTempAttributeValueFromId(model.Id);
             
-            if (tempValue == null && !ModelState.IsValid)
+            if (tempValue == null || !ModelState.IsValid)
             {
-                //no product variant attribute value found with the specified id
+                //no value found with the specified id, or the posted value is invalid
                return View("~/Plugins/Misc.CopyProductAttribute/Views/MiscCopyProductAttribute/ProductTempAttributeValueEditPopup.cshtml", model);
             }
             else

@@ -28,7 +28,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Data
             this.Property(x => x.PictureId);
             // Every value row needs a parent mapping row; deleting a mapping deletes its values in
             // the database.
-            this.HasRequired(d => d.customProductAttribute).WithMany().HasForeignKey(x => x.ProductVariantAttributeId).WillCascadeOnDelete(cascadeDelete: true);
+            this.HasRequired(d => d.customProductAttribute).WithMany().HasForeignKey(x => x.ProductVariantAttributeId).WillCascadeOnDelete(true);
           }
     }
 }

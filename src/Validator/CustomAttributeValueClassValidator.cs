@@ -1,5 +1,5 @@
 using FluentValidation;
-using Nop.Plugin.Misc.CopyProductAttribute.Models.CopyProductAttributeModel;
+using static Nop.Plugin.Misc.CopyProductAttribute.Models.CopyProductAttributeModel;
 using Nop.Services.Localization;
 using Nop.Web.Framework.Validators;
 
