@@ -16,7 +16,10 @@ using Nop.Core.Domain.Vendors;
 using Nop.Core.Infrastructure;
 using Nop.Core.Plugins;
 using Nop.Plugin.Misc.CopyProductAttribute.Controllers;
+using Nop.Plugin.Misc.CopyProductAttribute.Domain;
+using Nop.Plugin.Misc.CopyProductAttribute.Services;
 using Nop.Services.Catalog;
+using Nop.Services.Localization;
 using Nop.Services.Vendors;
 using Nop.Web.Framework.Mvc.Routes;
 using Nop.Web.Framework.Validators;
@@ -36,7 +39,7 @@ namespace Tests
         private static bool _validatorProviderAdded;
         private readonly FakeSession _session = new FakeSession();
         protected readonly NopEngine Engine;
-        protected readonly IPlugin Plugin;
+        protected readonly PluginDescriptor Descriptor;
         protected readonly Product Shirt, Mug, VendorProduct;
         protected readonly ProductAttribute Color, Size;
         protected readonly Vendor OtherVendor;
@@ -47,6 +50,7 @@ namespace Tests
             Engine = EngineContext.Initialize(true);
             RouteTable.Routes.Clear();
             Engine.Resolve<IRoutePublisher>().RegisterRoutes(RouteTable.Routes);
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}", new { id = UrlParameter.Optional });
             if (!_validatorProviderAdded)
             {
                 ModelValidatorProviders.Providers.Add(new FluentValidationModelValidatorProvider(new NopValidatorFactory()));
@@ -56,6 +60,7 @@ namespace Tests
             var attributes = Engine.Resolve<IProductAttributeService>();
             attributes.InsertProductAttribute(Color = new ProductAttribute { Name = "Color" });
             attributes.InsertProductAttribute(Size = new ProductAttribute { Name = "Size" });
+            Engine.Resolve<ILocalizationService>().InsertOrUpdateResource("Admin.Catalog.Products.ProductVariantAttributes.Attributes.Values.ViewLink", "View/Edit values ({0})");
             Engine.Resolve<IVendorService>().InsertVendor(OtherVendor = new Vendor { Name = "Other vendor" });
             var products = Engine.Resolve<IProductService>();
             products.InsertProduct(Shirt = NewProduct("Shirt", 0));
@@ -64,11 +69,12 @@ namespace Tests
 
             using (var scope = BeginRequest())
             {
-                Plugin = PluginDescriptor.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Description.txt")).Instance(scope);
+                Descriptor = PluginDescriptor.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Description.txt"));
+                var plugin = Descriptor.Instance(scope);
                 // Start every test from empty plugin tables.
-                Plugin.Uninstall();
+                plugin.Uninstall();
                 if (install)
-                    Plugin.Install();
+                    plugin.Install();
             }
         }
 
@@ -91,6 +97,10 @@ namespace Tests
             var httpContext = new FakeHttpContext(method, url, ToCollection(form), _session);
             var routeData = RouteTable.Routes.GetRouteData(httpContext);
             Assert.True(routeData != null, "no route for " + url);
+            Assert.Equal("CopyProductAttribute", routeData.Values["controller"]);
+            // As MvcHandler does: optional segments that were not given are no values.
+            foreach (var key in routeData.Values.Where(v => v.Value == UrlParameter.Optional).Select(v => v.Key).ToList())
+                routeData.Values.Remove(key);
             if (childAction)
                 routeData.DataTokens["ParentActionViewContext"] = new ViewContext();
             using (var scope = BeginRequest())
@@ -124,13 +134,70 @@ namespace Tests
             var values = new NameValueCollection();
             if (form != null)
                 foreach (var property in form.GetType().GetProperties())
-                    values.Add(property.Name.Replace("__", "."), Convert.ToString(property.GetValue(form), System.Globalization.CultureInfo.InvariantCulture));
+                {
+                    var value = property.GetValue(form);
+                    var items = value is string || !(value is IEnumerable) ? new[] { value } : ((IEnumerable)value).Cast<object>();
+                    foreach (var item in items)
+                        values.Add(property.Name, Convert.ToString(item, System.Globalization.CultureInfo.InvariantCulture));
+                }
             return values;
         }
 
         public void Dispose()
         {
         }
+
+        #region Plugin state
+
+        /// <summary>
+        /// Adds a master through the controller and gives its id.
+        /// </summary>
+        protected int AddMaster(ProductAttribute attribute, AttributeControlType controlType, string textPrompt)
+        {
+            Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempInsert", new { ProductAttributeId = attribute.Id, TextPrompt = textPrompt, IsRequired = true, AttributeControlTypeId = (int)controlType, DisplayOrder1 = 1 });
+            return Records().Where(r => r.TextPrompt == textPrompt).Max(r => r.Id);
+        }
+
+        protected int AddValue(int masterId, string name, decimal priceAdjustment = 1.5m)
+        {
+            Controller controller;
+            Send("POST", "/CopyProductAttribute/ProductTempAttributeValueCreatePopup", new { ProductVariantAttributeId = masterId, Name = name, ColorSquaresRgb = "#ff0000", PriceAdjustment = priceAdjustment, Quantity = 1, DisplayOrder = 1, btnId = "refresh", formId = "form" }, out controller);
+            Assert.True(controller.ModelState.IsValid, string.Join("; ", controller.ModelState.Where(m => m.Value.Errors.Count > 0).Select(m => m.Key + ": " + m.Value.Errors[0].ErrorMessage + m.Value.Errors[0].Exception)));
+            return Values(masterId).Where(v => v.Name == name).Max(v => v.Id);
+        }
+
+        /// <summary>
+        /// Opens the copy popup with the masters, then saves it with the products.
+        /// </summary>
+        protected void Copy(int[] masterIds, params Product[] products)
+        {
+            Send("GET", "/CopyProductAttribute/ProductTempCopyAttributePopup?selectedAttributeIds=" + string.Join(",", masterIds));
+            Send("POST", "/CopyProductAttribute/ProductTempCopyAttributePopup", new { SelectedIds = products.Select(p => p.Id).ToArray(), save = "save", btnId = "refresh", formId = "form" });
+        }
+
+        protected List<CopyProductAttributeRecord> Records()
+        {
+            using (var scope = BeginRequest())
+                return Engine.Resolve<ICopyProductAttributeServices>(scope).GetAllProductCopiedAttribute().OrderBy(r => r.Id).ToList();
+        }
+
+        protected List<CopyProductAttributeValuesRecord> Values(int recordId)
+        {
+            using (var scope = BeginRequest())
+                return Engine.Resolve<ICopyProductAttributeServices>(scope).GetAllAttributesValues(recordId).ToList();
+        }
+
+        protected ProductVariantAttribute StoreAttribute(int id)
+        {
+            return Engine.Resolve<IProductAttributeService>().GetProductVariantAttributeById(id);
+        }
+
+        protected IList<ProductVariantAttributeValue> StoreValues(int storeAttributeId)
+        {
+            return Engine.Resolve<IProductAttributeService>().GetProductVariantAttributeValues(storeAttributeId);
+        }
+
+        #endregion
 
         private class CapturingInvoker : ControllerActionInvoker
         {
@@ -160,6 +227,8 @@ namespace Tests
         public override HttpResponseBase Response { get { return _response; } }
         public override IDictionary Items { get { return _items; } }
         public override HttpSessionStateBase Session { get { return _session; } }
+        public override System.Security.Principal.IPrincipal User { get; set; }
+        public override object GetService(Type serviceType) { return null; }
     }
 
     internal class FakeRequest : HttpRequestBase

@@ -66,7 +66,7 @@ namespace Nop.Web.Framework
         public virtual void Register(ContainerBuilder builder, ITypeFinder typeFinder)
         {
             builder.Register(c => new DataSettingsManager().LoadSettings()).As<DataSettings>();
-            builder.RegisterType<WorkContext>().As<IWorkContext>().InstancePerHttpRequest();
+            builder.RegisterType<WorkContext>().As<IWorkContext>().InstancePerLifetimeScope();
             builder.RegisterType<LocalizationService>().As<ILocalizationService>().SingleInstance();
             builder.RegisterType<LanguageService>().As<ILanguageService>().SingleInstance();
             builder.RegisterType<LocalizedEntityService>().As<ILocalizedEntityService>().SingleInstance();
