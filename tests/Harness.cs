@@ -34,7 +34,7 @@ namespace Tests
     /// routes, the validator provider, a small catalog, and the plugin installed in PostgreSQL.
     /// Requests run through the route table and MVC's action invoker in a request scope.
     /// </summary>
-    public abstract class HostTest : IDisposable
+    public abstract class HostTest
     {
         private static bool _validatorProviderAdded;
         private readonly FakeSession _session = new FakeSession();
@@ -141,10 +141,6 @@ namespace Tests
                         values.Add(property.Name, Convert.ToString(item, System.Globalization.CultureInfo.InvariantCulture));
                 }
             return values;
-        }
-
-        public void Dispose()
-        {
         }
 
         #region Plugin state
