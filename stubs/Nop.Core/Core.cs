@@ -1,7 +1,9 @@
 // Stand-in for the host's Nop.Core (nopCommerce is not served): only the members the plugin,
 // the example host and the tests call, written from those callers.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Nop.Core.Domain.Vendors;
@@ -43,6 +45,18 @@ namespace Nop.Core
         public static void SetTelerikCulture()
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        }
+
+        /// <summary>
+        /// The "Key: value" lines of a text file (settings, plugin descriptors); keys compare
+        /// without case, and a later line wins.
+        /// </summary>
+        public static IDictionary<string, string> ReadKeyValueFile(string path)
+        {
+            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var line in File.ReadAllLines(path).Where(l => l.Contains(':')))
+                values[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
+            return values;
         }
     }
 
@@ -122,23 +136,14 @@ namespace Nop.Core.Data
     {
         public virtual DataSettings LoadSettings()
         {
-            var settings = new DataSettings();
             var path = NopConfig.MapAppDataPath("Settings.txt");
             if (!File.Exists(path))
-                return settings;
-            foreach (var line in File.ReadAllLines(path))
-            {
-                var separator = line.IndexOf(':');
-                if (separator < 0)
-                    continue;
-                var key = line.Substring(0, separator).Trim();
-                var value = line.Substring(separator + 1).Trim();
-                if (key.Equals("DataProvider", StringComparison.OrdinalIgnoreCase))
-                    settings.DataProvider = value;
-                else if (key.Equals("DataConnectionString", StringComparison.OrdinalIgnoreCase))
-                    settings.DataConnectionString = value;
-            }
-            return settings;
+                return new DataSettings();
+            var values = CommonHelper.ReadKeyValueFile(path);
+            string provider, connectionString;
+            values.TryGetValue("DataProvider", out provider);
+            values.TryGetValue("DataConnectionString", out connectionString);
+            return new DataSettings { DataProvider = provider, DataConnectionString = connectionString };
         }
     }
 }

@@ -48,8 +48,7 @@ namespace Nop.Core.Plugins
 
         public static PluginDescriptor Read(string descriptionFile)
         {
-            var values = File.ReadAllLines(descriptionFile).Where(l => l.Contains(':'))
-                .ToDictionary(l => l.Substring(0, l.IndexOf(':')).Trim(), l => l.Substring(l.IndexOf(':') + 1).Trim());
+            var values = CommonHelper.ReadKeyValueFile(descriptionFile);
             return new PluginDescriptor
             {
                 SystemName = values["SystemName"],
