@@ -42,7 +42,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute
                 "Plugin.Misc.CopyProductAttribute.AssociateProductToAttributeValuePopup",
                 "plugins/copyproductattribute/AssociateProductToAttributeValuePopup/{productIdInput}/{productNameInput}",
                 new { controller = "CopyProductAttribute", action = "AssociateProductToAttributeValuePopup" },
-                new { productIdInput = @"\s+", productNameInput = @"\s+" },
+                new { productIdInput = @"\S+", productNameInput = @"\S+" },
                 new[] { "Nop.Plugin.Misc.CopyProductAttribute.Controllers" }
             );
 
@@ -51,7 +51,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute
                 "Plugin.Misc.CopyProductAttribute.ProductTempCopyAttributePopup",
                 "plugins/copyproductattribute/ProductTempCopyAttributePopup/{selectedAttributeIds}",
                 new { controller = "CopyProductAttribute", action = "ProductTempCopyAttributePopup" },
-                new { selectedAttributeIds = @"\s+" },
+                new { selectedAttributeIds = @"\S+" },
                 new[] { "Nop.Plugin.Misc.CopyProductAttribute.Controllers" }
             );
 

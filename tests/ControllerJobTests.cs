@@ -53,6 +53,7 @@ namespace Tests
             AddValue(list, "Blue");
             var text = AddMaster(Size, AttributeControlType.TextBox, "Engraving");
             Copy(new[] { list }, Shirt, Mug);
+            Mug.ShortDescription = Mug.FullDescription = null;
 
             var rows = Rows<CopyProductAttributeModel>(Send("POST", "/CopyProductAttribute/CopiedAttributeFromTempList"));
             Assert.Equal(2, rows.Count);
@@ -63,6 +64,7 @@ namespace Tests
             Assert.False(listRow.ValidationRulesAllowed);
             Assert.Equal(new[] { "Mug", "Shirt" }, listRow.customProducts.Select(p => p.Name).OrderBy(n => n));
             Assert.Equal("Shirt", listRow.customProducts.Single(p => p.Id == Shirt.Id).ShortDescription);
+            Assert.Equal("", listRow.customProducts.Single(p => p.Id == Mug.Id).FullDescription);
             var textRow = rows.Single(r => r.Id == text);
             Assert.Null(textRow.ViewEditUrl);
             Assert.True(textRow.ValidationRulesAllowed);
@@ -151,10 +153,13 @@ namespace Tests
             Assert.Equal("Please provide a name.", controller.ModelState["Name"].Errors.Single().ErrorMessage);
             Assert.Empty(Values(id));
 
-            AddValue(id, "Red");
+            Send("POST", "/CopyProductAttribute/ProductTempAttributeValueCreatePopup", new { ProductVariantAttributeId = id, Name = "Red", Quantity = 1, PictureId = 5 });
             Assert.Equal("Red", Assert.Single(Values(id)).Name);
             foreach (var record in Records())
-                Assert.Equal("Red", Assert.Single(StoreValues(record.ActualVariantAttributeId)).Name);
+            {
+                var store = Assert.Single(StoreValues(record.ActualVariantAttributeId));
+                Assert.Equal(new object[] { "Red", 5 }, new object[] { store.Name, store.PictureId });
+            }
         }
 
         [Fact]
@@ -172,6 +177,7 @@ namespace Tests
             Assert.True((bool)controller.ViewBag.RefreshPage);
             Send("POST", "/CopyProductAttribute/ProductTempAttributeValueEditPopup", new { Id = valueId, ProductVariantAttributeId = id, Name = "", Quantity = 1 }, out controller);
             Assert.False(controller.ModelState.IsValid);
+            Assert.IsType<ViewResult>(Send("POST", "/CopyProductAttribute/ProductTempAttributeValueEditPopup", new { Id = 999, ProductVariantAttributeId = id, Name = "Crimson", Quantity = 1 }));
 
             foreach (var record in Records())
             {
@@ -201,7 +207,8 @@ namespace Tests
         [Fact]
         public void Associate_a_product_refusing_unknown_and_foreign_products()
         {
-            var view = Assert.IsType<ViewResult>(Send("GET", "/CopyProductAttribute/AssociateProductToAttributeValuePopup"));
+            const string popup = "/plugins/copyproductattribute/AssociateProductToAttributeValuePopup/AssociatedProductId/AssociatedProductName";
+            var view = Assert.IsType<ViewResult>(Send("GET", popup));
             var model = (CopyProductAttributeModel.AssociateProductToAttributeValueModel)view.Model;
             Assert.Contains(model.AvailableVendors, v => v.Text == "Other vendor");
             Assert.False(model.IsLoggedInAsVendor);
@@ -209,7 +216,7 @@ namespace Tests
             Assert.Equal("Mug", Assert.Single(found).Name);
 
             Controller controller;
-            Send("POST", "/CopyProductAttribute/AssociateProductToAttributeValuePopup", new { productIdInput = "AssociatedProductId", productNameInput = "AssociatedProductName", AssociatedToProductId = Mug.Id, save = "save" }, out controller);
+            Send("POST", popup, new { AssociatedToProductId = Mug.Id, save = "save" }, out controller);
             Assert.Equal(Mug.Id, (int)controller.ViewBag.productId);
             Assert.Equal("Mug", (string)controller.ViewBag.productName);
             Assert.Equal("AssociatedProductId", (string)controller.ViewBag.productIdInput);
@@ -253,6 +260,19 @@ namespace Tests
             Assert.Equal("Red", Assert.Single(Values(colour)).Name);
             Assert.Equal("Red", Assert.Single(StoreValues(colourChild.ActualVariantAttributeId)).Name);
             Assert.Equal("Red", Assert.Single(StoreValues(records.Single(r => r.Id == colour).ActualVariantAttributeId)).Name);
+
+            // A selected id that no longer exists does not shift the pairing of the others.
+            Copy(new[] { 999, colour }, VendorProduct);
+            var vendorCopy = Records().Single(r => r.ProductId == VendorProduct.Id);
+            Assert.Equal(colour, vendorCopy.CopiedFromId);
+            Assert.Equal("Red", Assert.Single(Values(vendorCopy.Id)).Name);
+
+            // A vendor finds and copies onto their own products only.
+            var gift = AddMaster(Size, AttributeControlType.TextBox, "Gift");
+            CurrentVendor = OtherVendor;
+            Assert.Equal(VendorProduct.Id, Assert.Single(Rows<CopyProductAttributeModel.CustomProductClass>(Send("POST", "/CopyProductAttribute/ProductTempCopyAttributePopupList", new { Page = 1, PageSize = 10 }))).Id);
+            Copy(new[] { gift }, Mug, VendorProduct);
+            Assert.Equal(VendorProduct.Id, Assert.Single(Records(), r => r.Id == gift || r.CopiedFromId == gift).ProductId);
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace Tests
         /// </summary>
         protected void Copy(int[] masterIds, params Product[] products)
         {
-            Send("GET", "/CopyProductAttribute/ProductTempCopyAttributePopup?selectedAttributeIds=" + string.Join(",", masterIds));
+            Send("GET", "/plugins/copyproductattribute/ProductTempCopyAttributePopup/" + string.Join(",", masterIds));
             Send("POST", "/CopyProductAttribute/ProductTempCopyAttributePopup", new { SelectedIds = products.Select(p => p.Id).ToArray(), save = "save", btnId = "refresh", formId = "form" });
         }
 

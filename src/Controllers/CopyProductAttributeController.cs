@@ -186,8 +186,8 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                             var custModel = new CopyProductAttributeModel.CustomProductClass()
                             {
                                 Id = prod.Id,
-                                ShortDescription = System.Text.RegularExpressions.Regex.Replace(prod.ShortDescription, "<.*?>", String.Empty),
-                                FullDescription = System.Text.RegularExpressions.Regex.Replace(prod.FullDescription, "<.*?>", String.Empty),
+                                ShortDescription = System.Text.RegularExpressions.Regex.Replace(prod.ShortDescription ?? String.Empty, "<.*?>", String.Empty),
+                                FullDescription = System.Text.RegularExpressions.Regex.Replace(prod.FullDescription ?? String.Empty, "<.*?>", String.Empty),
                                 Name = prod.Name,
                                 Sku = prod.Sku,
                                 Published = prod.Published
@@ -540,7 +540,8 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                             Name = model.Name,
                             Quantity = model.Quantity,
                             WeightAdjustment = model.WeightAdjustment,
-                            PriceAdjustment = model.PriceAdjustment
+                            PriceAdjustment = model.PriceAdjustment,
+                            PictureId = model.PictureId
                         };
                         _productAttributeService.InsertProductVariantAttributeValue(pvav);
                     }
@@ -836,8 +837,12 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
         [HttpPost]
         public ActionResult ProductTempCopyAttributePopupList(DataSourceRequest command, CopyProductAttributeModel.AssociateProductToAttributeValueModel model)
         {           
-            // This product search applies no vendor restriction, unlike the search used for
+            // A vendor always searches only their own products, as in the search used for
             // associating a product with a value.
+            if (_workContext.CurrentVendor != null)
+            {
+                model.SearchVendorId = _workContext.CurrentVendor.Id;
+            }
             var products = _productService.SearchProducts(
                 categoryIds: new List<int> {  model.SearchCategoryId
 
@@ -881,6 +886,10 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
             {
                 foreach (var productId in model.SelectedIds)
                 {
+                    //a vendor should have access only to his products
+                    var product = _productService.GetProductById(productId);
+                    if (_workContext.CurrentVendor != null && (product == null || product.VendorId != _workContext.CurrentVendor.Id))
+                        continue;
                     if (selectedAttrIds != null)
                     {
                         var ids = selectedAttrIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -968,7 +977,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                                             // Configure cleanup, the grid that lists the products
                                             // holding a master, and the updates that spread edits
                                             // to every copy.
-                                            copiedAttribute.CopiedFromId = attributesSeleted[attrCount];
+                                            copiedAttribute.CopiedFromId = copiedAttributes[attrCount].Id;
                             
                                             copiedAttribute.ActualVariantAttributeId = 0;
                                             copiedAttribute.ProductId = productId;
@@ -1024,7 +1033,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                                             // The values are read from the master, not the child,
                                             // because a freshly inserted child has no values of
                                             // its own yet.
-                                            var variantsValuesList = _CopyProductAttrService.GetAllAttributesValues(attributesSeleted[attrCount]);
+                                            var variantsValuesList = _CopyProductAttrService.GetAllAttributesValues(copiedAttributes[attrCount].Id);
                                             foreach (var attrVal in variantsValuesList)
                                             {
                                                 var attributeValue = attrVal;
