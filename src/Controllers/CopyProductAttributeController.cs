@@ -887,9 +887,12 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                 foreach (var productId in model.SelectedIds)
                 {
                     //a vendor should have access only to his products
-                    var product = _productService.GetProductById(productId);
-                    if (_workContext.CurrentVendor != null && (product == null || product.VendorId != _workContext.CurrentVendor.Id))
-                        continue;
+                    if (_workContext.CurrentVendor != null)
+                    {
+                        var product = _productService.GetProductById(productId);
+                        if (product == null || product.VendorId != _workContext.CurrentVendor.Id)
+                            continue;
+                    }
                     if (selectedAttrIds != null)
                     {
                         var ids = selectedAttrIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
