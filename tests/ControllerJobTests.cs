@@ -37,7 +37,7 @@ namespace Tests
         [Fact]
         public void Add_a_master()
         {
-            var result = Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempInsert", new { ProductAttributeId = Color.Id, TextPrompt = "Colour", IsRequired = true, AttributeControlTypeId = (int)AttributeControlType.RadioList, DisplayOrder1 = 3 });
+            var result = Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempInsert", new { ProductAttributeId = Color.Id, TextPrompt = "Colour", IsRequired = true, AttributeControlTypeId = (int)AttributeControlType.RadioList, DisplayOrder = 3 });
             var row = Assert.Single(Rows<CopyProductAttributeModel>(result));
             Assert.Equal("Color", row.ProductAttribute);
             var record = Assert.Single(Records());
@@ -76,7 +76,7 @@ namespace Tests
         {
             var id = AddMaster(Color, AttributeControlType.DropdownList, "Colour");
             Copy(new[] { id }, Shirt, Mug);
-            Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempUpdate", new { Id = id, ProductAttributeId = Size.Id, TextPrompt = "Pick a size", IsRequired = false, AttributeControlTypeId = (int)AttributeControlType.RadioList, DisplayOrder1 = 7 });
+            Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempUpdate", new { Id = id, ProductAttributeId = Size.Id, TextPrompt = "Pick a size", IsRequired = false, AttributeControlTypeId = (int)AttributeControlType.RadioList, DisplayOrder = 7 });
 
             var records = Records();
             Assert.Equal(2, records.Count);

@@ -150,7 +150,7 @@ namespace Tests
         /// </summary>
         protected int AddMaster(ProductAttribute attribute, AttributeControlType controlType, string textPrompt)
         {
-            Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempInsert", new { ProductAttributeId = attribute.Id, TextPrompt = textPrompt, IsRequired = true, AttributeControlTypeId = (int)controlType, DisplayOrder1 = 1 });
+            Send("POST", "/CopyProductAttribute/ProductVariantAttributeTempInsert", new { ProductAttributeId = attribute.Id, TextPrompt = textPrompt, IsRequired = true, AttributeControlTypeId = (int)controlType, DisplayOrder = 1 });
             return Records().Where(r => r.TextPrompt == textPrompt).Max(r => r.Id);
         }
 

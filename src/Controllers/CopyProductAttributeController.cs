@@ -127,7 +127,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                 TextPrompt = model.TextPrompt,
                 IsRequired = model.IsRequired,
                 AttributeControlTypeId = model.AttributeControlTypeId,
-                DisplayOrder = model.DisplayOrder1,
+                DisplayOrder = model.DisplayOrder,
                 ActualVariantAttributeId = 0,
                 CopiedFromId = 0
             };
@@ -152,7 +152,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                     AttributeControlTypeId = tempAttr.AttributeControlTypeId,
                     Id = tempAttr.Id,
                     AttributeControlType = tempAttr.AttributeControlType.GetLocalizedEnum(_localizationService, _workContext),
-                    DisplayOrder1 = tempAttr.DisplayOrder,
+                    DisplayOrder = tempAttr.DisplayOrder,
                     IsRequired = tempAttr.IsRequired,
                     ProductAttribute = _productAttributeService.GetProductAttributeById(tempAttr.ProductAttributeId).Name,
                     ProductAttributeId = tempAttr.ProductAttributeId,
@@ -224,7 +224,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                     copiedattribute.ProductAttributeId = model.ProductAttributeId;
                     copiedattribute.IsRequired = model.IsRequired;
                     copiedattribute.TextPrompt = model.TextPrompt;
-                    copiedattribute.DisplayOrder = model.DisplayOrder1;
+                    copiedattribute.DisplayOrder = model.DisplayOrder;
                     _CopyProductAttrService.UpdateExistingTempAttribute(copiedattribute);
                     // A copy whose product attribute no longer exists still has its own record
                     // updated. Only the store side is skipped.
@@ -232,7 +232,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                     if (productvariantattr != null)
                     {
                         productvariantattr.AttributeControlTypeId = model.AttributeControlTypeId;
-                        productvariantattr.DisplayOrder = model.DisplayOrder1;
+                        productvariantattr.DisplayOrder = model.DisplayOrder;
                         productvariantattr.IsRequired = model.IsRequired;
                         productvariantattr.TextPrompt = model.TextPrompt;
                         productvariantattr.ProductAttributeId = model.ProductAttributeId;

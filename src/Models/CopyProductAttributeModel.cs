@@ -47,7 +47,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Models
         public string AttributeControlType { get; set; }
 
         [NopResourceDisplayName("Plugins.Pelnovel.CopyProductAttribute.Attribute.Fields.DisplayOrder")]
-        public int DisplayOrder1 { get; set; }
+        public int DisplayOrder { get; set; }
 
         public int ActualVariantAttributeId { get; set; }
 
