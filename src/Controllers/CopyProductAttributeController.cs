@@ -36,7 +36,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
         private readonly Nop.Services.Stores.IStoreService _storeService;
         private readonly Nop.Services.Catalog.ICategoryService _categoryService;
         private readonly Nop.Services.Catalog.IManufacturerService _manufacturerService;
-        private int[] attributesSeleted;
+        private int[] _attributesSelected;
         #endregion
 
         #region Constructors
@@ -810,7 +810,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
         {
             // The selected master ids are kept until the popup posts back, where the copy step
             // reads them.
-            TempData["AttributesSeleted"] = selectedAttributeIds;
+            TempData["AttributesSelected"] = selectedAttributeIds;
             var model = new CopyProductAttributeModel.AssociateProductToAttributeValueModel();
 
             model.AvailableCategories.Add(new SelectListItem() { Text = _localizationService.GetResource("Admin.Common.All"), Value = "0" });
@@ -881,7 +881,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
             // The selected master ids arrive through TempData from the GET popup, so this post
             // only sees them when it follows that GET in the same session. The list is read once,
             // before any product is processed.
-            var selectedAttrIds = Convert.ToString(TempData["AttributesSeleted"]);
+            var selectedAttrIds = Convert.ToString(TempData["AttributesSelected"]);
             if (model.SelectedIds != null)
             {
                 foreach (var productId in model.SelectedIds)
@@ -896,13 +896,13 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                     if (selectedAttrIds != null)
                     {
                         var ids = selectedAttrIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                        attributesSeleted = ids.Select(x => Convert.ToInt32(x)).ToArray();
+                        _attributesSelected = ids.Select(x => Convert.ToInt32(x)).ToArray();
                     }
                     
-                        if (attributesSeleted != null)
+                        if (_attributesSelected != null)
                         {
                             var copiedAttributes = new List<CopyProductAttributeRecord>();
-                            copiedAttributes.AddRange(_CopyProductAttrService.GetAllAttributesByIds(attributesSeleted));
+                            copiedAttributes.AddRange(_CopyProductAttrService.GetAllAttributesByIds(_attributesSelected));
                             for (int attrCount = 0; attrCount < copiedAttributes.Count; attrCount++)
                             {
                                 // A master record that has never been applied carries ProductId 0.
