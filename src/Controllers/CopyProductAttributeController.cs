@@ -92,7 +92,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                 // ActualVariantAttributeId 0 never matches an existing attribute. Masters that
                 // were never applied therefore always enter this branch, and the check above skips
                 // them.
-                if ((productvariantattr == null))
+                if (productvariantattr == null)
                 {
                     if (copiedattribute.CopiedFromId == 0)
                     {
@@ -362,7 +362,6 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
             if (productVa == null)
                 throw new ArgumentException("No product variant attribute found with the specified id");
             var pa = _productAttributeService.GetProductAttributeById(productVa.ProductAttributeId);
-            var productVav = _CopyProductAttrService.GetAllAttributesValues(productVa.ProductAttributeId);
             var model = new CopyProductAttributeModel.ProductVariantAttributeValueListModel
             {
                 ProductName = string.Empty,
@@ -432,35 +431,25 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
             var tempValue = _CopyProductAttrService.GetTempAttributeValueFromId(id);
             if (tempValue != null)
             {
-                int tempProductId = 0;
-                int tempActualVariantAttributeId = 0;
                 int tempAssociatedProductId = 0;
-                int tempCopiedFromId = 0;
-                int tempProductAttributeId = 0;
                 var tempParent = _CopyProductAttrService.GetTempProductVariantAttributeById(tempValue.ProductVariantAttributeId);
-                tempProductId = tempParent.ProductId;
-                tempActualVariantAttributeId = tempParent.ActualVariantAttributeId;
                 tempAssociatedProductId = tempValue.AssociatedProductId;
-                tempCopiedFromId = tempParent.CopiedFromId;
-                tempProductAttributeId = tempParent.ProductAttributeId;
 
                 // The value's parent has been applied to products, so the same value is removed
                 // from each copy as well. An unapplied master only loses its own row, in the else
                 // branch.
                 if (tempParent.ProductId != 0)
                 {
-                    var tempPAId = tempParent.Id;
-                    var variantsValuesList = _CopyProductAttrService.GetAllAttributesByCopied(tempPAId);
+                    var variantsValuesList = _CopyProductAttrService.GetAllAttributesByCopied(tempParent.Id);
                     if (variantsValuesList != null || variantsValuesList.Count > 0)
                     {
 
                         foreach (var tempVal in variantsValuesList)
                         {
-                            var productVariantAttributeValue = new ProductVariantAttributeValue();
                             // Store values carry no link back to the template. The matching value
                             // on each product is therefore found by comparing every field of the
                             // value being deleted.
-                            productVariantAttributeValue = _CopyProductAttrService.GetActualValueByAllFields(tempVal.ActualVariantAttributeId, tempValue.AttributeValueTypeId, tempAssociatedProductId, tempValue.Name, tempValue.ColorSquaresRgb, tempValue.PriceAdjustment, tempValue.WeightAdjustment, tempValue.Cost, tempValue.Quantity, tempValue.IsPreSelected, tempValue.DisplayOrder);
+                            var productVariantAttributeValue = _CopyProductAttrService.GetActualValueByAllFields(tempVal.ActualVariantAttributeId, tempValue.AttributeValueTypeId, tempAssociatedProductId, tempValue.Name, tempValue.ColorSquaresRgb, tempValue.PriceAdjustment, tempValue.WeightAdjustment, tempValue.Cost, tempValue.Quantity, tempValue.IsPreSelected, tempValue.DisplayOrder);
 
                             // The copy's own bookkeeping value is matched by the same fields. This
                             // is why the old field values must be captured before any are changed.
@@ -604,11 +593,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                 // The old field values are captured before the update. They are the only way to
                 // find the matching value on each copied product, because store values keep no
                 // link to their template.
-                int tempProductId = 0;
-                int tempActualVariantAttributeId = 0;
                 int tempAssociatedProductId = 0;
-                int tempCopiedFromId = 0;
-                int tempProductAttributeId = 0;
                 int tempAttributeValueTypeId = 0;
                 string tempName = string.Empty;
                 string tempColorSRgb = string.Empty;
@@ -619,11 +604,7 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                 int tempDisplayOrder = 0;
                 bool tempIsPreSelected = false;
                 var tempParent = _CopyProductAttrService.GetTempProductVariantAttributeById(tempValue.ProductVariantAttributeId);
-                tempProductId = tempParent.ProductId;
-                tempActualVariantAttributeId = tempParent.ActualVariantAttributeId;
                 tempAssociatedProductId = tempValue.AssociatedProductId;
-                tempCopiedFromId = tempParent.CopiedFromId;
-                tempProductAttributeId = tempParent.ProductAttributeId;
                 tempAttributeValueTypeId = tempValue.AttributeValueTypeId;
                 tempName = tempValue.Name;
                 tempColorSRgb = tempValue.ColorSquaresRgb;
@@ -637,16 +618,14 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                 // own value in the else branch.
                 if (tempParent.ProductId != 0)
                 {
-                    var tempPAId = tempParent.Id;
-                    var variantsValuesList = _CopyProductAttrService.GetAllAttributesByCopied(tempPAId);
+                    var variantsValuesList = _CopyProductAttrService.GetAllAttributesByCopied(tempParent.Id);
                     if (variantsValuesList != null || variantsValuesList.Count > 0)
                     {
                         foreach (var tempVal in variantsValuesList)
                         {
-                            var productVariantAttributeValue = new ProductVariantAttributeValue();
                             // The lookup uses the values before the edit. A copy whose fields no
                             // longer match all of the old ones is not updated.
-                            productVariantAttributeValue = _CopyProductAttrService.GetActualValueByAllFields(tempVal.ActualVariantAttributeId, tempAttributeValueTypeId, tempAssociatedProductId, tempName, tempColorSRgb, tempPriceAdj, tempWeightAdj, tempCost, tempQuantity, tempIsPreSelected, tempDisplayOrder);
+                            var productVariantAttributeValue = _CopyProductAttrService.GetActualValueByAllFields(tempVal.ActualVariantAttributeId, tempAttributeValueTypeId, tempAssociatedProductId, tempName, tempColorSRgb, tempPriceAdj, tempWeightAdj, tempCost, tempQuantity, tempIsPreSelected, tempDisplayOrder);
 
                             var tempMasterValue = _CopyProductAttrService.GetActualMasterValueByAllFields(tempVal.Id, tempAttributeValueTypeId, tempAssociatedProductId, tempName, tempColorSRgb, tempPriceAdj, tempWeightAdj, tempCost, tempQuantity, tempIsPreSelected, tempDisplayOrder);
                             if (tempMasterValue != null)
@@ -941,9 +920,8 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                                     // On the first copy, the master's own values are the ones
                                     // applied to the product.
                                     var variantsValuesList = _CopyProductAttrService.GetAllAttributesValues(copiedAttributes[attrCount].Id);
-                                    foreach (var tempVal in variantsValuesList)
+                                    foreach (var tempValue in variantsValuesList)
                                     {
-                                        var tempValue = tempVal;
                                         var pAVV = new ProductVariantAttributeValue();
                                         pAVV.AssociatedProductId = tempValue.AssociatedProductId;
                                         pAVV.AttributeValueTypeId = tempValue.AttributeValueTypeId;
@@ -1037,16 +1015,13 @@ namespace Nop.Plugin.Misc.CopyProductAttribute.Controllers
                                             // because a freshly inserted child has no values of
                                             // its own yet.
                                             var variantsValuesList = _CopyProductAttrService.GetAllAttributesValues(copiedAttributes[attrCount].Id);
-                                            foreach (var attrVal in variantsValuesList)
+                                            foreach (var attributeValue in variantsValuesList)
                                             {
-                                                var attributeValue = attrVal;
-                                                var tempVariantValue = new CopyProductAttributeValuesRecord();
                                                 // The loop reuses the master's value entity rather
                                                 // than creating a new one. Only its parent id
                                                 // changes to the child before it is inserted.
-                                                tempVariantValue = attributeValue;
-                                                tempVariantValue.ProductVariantAttributeId = copiedAttribute.Id;
-                                                _CopyProductAttrService.InsertNewValueRecordinTemp(tempVariantValue);
+                                                attributeValue.ProductVariantAttributeId = copiedAttribute.Id;
+                                                _CopyProductAttrService.InsertNewValueRecordinTemp(attributeValue);
                                                 var pAVV = new ProductVariantAttributeValue();
                                                 pAVV.AssociatedProductId = attributeValue.AssociatedProductId;
                                                 pAVV.AttributeValueTypeId = attributeValue.AttributeValueTypeId;
